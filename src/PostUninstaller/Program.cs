@@ -114,7 +114,8 @@ namespace PostUninstaller
                             mayaEnvArray.Clear();
                         }
                     }
-                    index++;
+                    // After the 32-bit flags, step past 2013 and 2012 to the -x64 names.
+                    index = index == 3 ? 6 : index + 1;
                 }
             }
             catch { }
