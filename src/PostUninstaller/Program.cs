@@ -74,7 +74,7 @@ namespace PostUninstaller
                 }
 
                 // Get Welviro tools folder
-                string tsqFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\maya\Welviro\CheckMate Tools For Maya";
+                string welviroFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\maya\Welviro\CheckMate Tools For Maya";
 
                 index = 0;
 
@@ -86,32 +86,32 @@ namespace PostUninstaller
                         string versMayaEnvPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\maya\" + mayaVersions[index] + @"\Maya.env";
                         if (File.Exists(versMayaEnvPath))
                         {
-                            List<string> mayaEnvArray = new List<string>(File.ReadAllLines(versMayaEnvPath ?? string.Empty));
-                            List<int> tsqPathIndexes = new List<int>();
+                            List<string> mayaEnvLines = new List<string>(File.ReadAllLines(versMayaEnvPath ?? string.Empty));
+                            List<int> welviroPathIndexes = new List<int>();
 
                             // Add Welviro folder locations to a list to be removed
-                            for (int i = 0; i < mayaEnvArray.Count; i++)
+                            for (int i = 0; i < mayaEnvLines.Count; i++)
                             {
-                                if (mayaEnvArray[i] == "PYTHONPATH = " + tsqFolder)
+                                if (mayaEnvLines[i] == "PYTHONPATH = " + welviroFolder)
                                 {
-                                    tsqPathIndexes.Add(i);
+                                    welviroPathIndexes.Add(i);
                                 }
                             }
 
                             // Remove all Welviro folder locations from Maya.env
-                            for (int i = tsqPathIndexes.Count - 1; i >= 0; i--)
+                            for (int i = welviroPathIndexes.Count - 1; i >= 0; i--)
                             {
-                                mayaEnvArray.RemoveAt(tsqPathIndexes[i]);
+                                mayaEnvLines.RemoveAt(welviroPathIndexes[i]);
                             }
 
                             // Write the new Maya.env
-                            File.WriteAllLines(versMayaEnvPath, mayaEnvArray);
+                            File.WriteAllLines(versMayaEnvPath, mayaEnvLines);
 
                             // Delete Welviro Maya prefs
                             File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\maya\" + mayaVersions[index] + @"\prefs\shelves\shelf_Welviro.mel");
 
-                            tsqPathIndexes.Clear();
-                            mayaEnvArray.Clear();
+                            welviroPathIndexes.Clear();
+                            mayaEnvLines.Clear();
                         }
                     }
                     // After the 32-bit flags, step past 2013 and 2012 to the -x64 names.
