@@ -86,7 +86,7 @@ namespace PostUninstaller
                         string versMayaEnvPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\maya\" + mayaVersions[index] + @"\Maya.env";
                         if (File.Exists(versMayaEnvPath))
                         {
-                            List<string> mayaEnvLines = new List<string>(File.ReadAllLines(versMayaEnvPath ?? string.Empty));
+                            List<string> mayaEnvLines = new List<string>(File.ReadAllLines(versMayaEnvPath));
                             List<int> welviroPathIndexes = new List<int>();
 
                             // Add Welviro folder locations to a list to be removed
